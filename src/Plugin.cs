@@ -969,9 +969,9 @@ namespace BraraRex
                         // does not. A new species has an old count of 0, so its first fish counts
                         // too.
                         if (kv.Value>old) {
-                            // The message lasts a fixed 3.5 seconds and the saying index moves on,
-                            // so consecutive catches get different lines.
-                            catchText=CatchSayings[catchSayingsIndex%CatchSayings.Length]; catchSayingsIndex++; catchTextUntil=Time.time+3.5f;
+                            // The message lasts CatchMessageSeconds (1-30) and the saying index moves
+                            // on, so consecutive catches get different lines.
+                            catchText=CatchSayings[catchSayingsIndex%CatchSayings.Length]; catchSayingsIndex++; catchTextUntil=Time.time+Mathf.Clamp(catchDuration.Value, 1f, 30f);
                             Logger.LogInfo("Fish added to inventory: "+kv.Key+"; showing catch advice.");
                             if (audioEnabled.Value && audioOneShot != null && catchClip != null) {
                                 audioOneShot.PlayOneShot(catchClip, 0.7f);
