@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 public class Host : IDisposable
 {
-    public const float FrameSeconds = 0.1f;
+    const float FrameSeconds = 0.1f;
     public BraraRex.Plugin Plugin { get; private set; }
     public Player Player { get; private set; }
     /// <summary>What the guide drew on the last frame: labels and [icon] names in drawing order.</summary>

@@ -42,14 +42,14 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "white" };
+        public static Texture2D whiteTexture { get; } = new Texture2D(4, 4);
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect textureRect { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, textureRect = rect, name = texture.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, textureRect = rect };
     }
 
     public class AudioClip : Object

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        public virtual string name { get; set; }
+        public string name { get; set; }
 
         /// <summary>The live, active components (or game objects) of that type.</summary>
         public static Object[] FindObjectsOfType(Type type)
@@ -18,7 +18,6 @@ namespace UnityEngine
             var found = new List<Object>();
             foreach (GameObject go in GameObject.live.ToArray())
             {
-                if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 found.AddRange(go.components.Where(type.IsInstanceOfType));
             }
@@ -45,7 +44,6 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> live = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
 
         public GameObject(string name)
@@ -55,8 +53,8 @@ namespace UnityEngine
             live.Add(this);
         }
 
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public void SetActive(bool value) => activeSelf = value;
+        /// <summary>Nothing deactivates an object here: a live object is active.</summary>
+        public bool activeInHierarchy => live.Contains(this);
 
         public Component AddComponent(Type type)
         {
@@ -81,7 +79,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         public Component GetComponentInParent(Type type)
