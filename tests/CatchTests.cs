@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -8,6 +9,15 @@ public class CatchTests : GuideTest
     // The baseline is taken on the scan at 0 s; the catch is seen on the scan at 3 s.
     void CatchAPerch() => World(OnShoreWithRod + "\ninventory Perch 1\nrun 3\ninventory Perch 2\nrun 0.1");
 
+    /// <summary>The saying caught at 3 s is on screen 0.1 s before it has lasted that long, and gone at the end.</summary>
+    void AssertTheSayingLasts(float seconds)
+    {
+        World(FormattableString.Invariant($"run {seconds - 0.2f}"));
+        Assert.Equal(FirstSaying, host.Drawn[0]);
+        World("run 0.2");
+        Assert.DoesNotContain(FirstSaying, host.Drawn);
+    }
+
     [Fact]
     public void Catch_ShowsASayingForCatchMessageSecondsAndPlaysTheFanfare()
     {
@@ -16,10 +26,7 @@ public class CatchTests : GuideTest
         Assert.Contains("\"A fine catch, Viking! The waters have rewarded your patience.\"", host.Drawn);
         Assert.Equal(new[] { "Guide Viking catch fanfare (0.70)" }, host.Sounds);
         Assert.Contains("Fish added to inventory: Perch; showing catch advice.", Log);
-        World("run 8.8");
-        Assert.Equal(FirstSaying, host.Drawn[0]);
-        World("run 0.2");
-        Assert.DoesNotContain(FirstSaying, host.Drawn);
+        AssertTheSayingLasts(9);
     }
 
     [Fact]
@@ -27,10 +34,7 @@ public class CatchTests : GuideTest
     {
         Configure("Advice", "CatchMessageSeconds", "20");
         CatchAPerch();
-        World("run 19.8");
-        Assert.Equal(FirstSaying, host.Drawn[0]);
-        World("run 0.2");
-        Assert.DoesNotContain(FirstSaying, host.Drawn);
+        AssertTheSayingLasts(20);
     }
 
     [Fact]
