@@ -584,8 +584,8 @@ namespace BraraRex
                             // and the modulo wraps it, so 16 sayings repeat every 16 catches.
                             catchText = CatchSayings[catchSayingsIndex % CatchSayings.Length];
                             catchSayingsIndex++;
-                            // Every celebration lasts 3.5 s.
-                            catchTextUntil = Time.time + 3.5f;
+                            // Every celebration lasts CatchMessageSeconds (1-30 s).
+                            catchTextUntil = Time.time + Mathf.Clamp(catchDuration.Value, 1f, 30f);
                             Logger.LogInfo("Fish added to inventory: " + current.Key + "; showing catch advice.");
                             if(audioEnabled.Value && audioOneShot!=null && catchClip!=null) {
                                 audioOneShot.PlayOneShot(catchClip,0.70f);
