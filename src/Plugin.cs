@@ -57,7 +57,7 @@ namespace BraraRex
         /// the clone suffix, the _RtD suffix and the Animal_ prefix. A key must also be in
         /// RtDWildlife, or no creature of that species is ever scanned.
         /// </summary>
-        private static readonly System.Collections.Generic.HashSet<string> SeaThreatPrefabs = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase) {
+        private static readonly HashSet<string> SeaThreatPrefabs = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
             "Shark", "GreatWhiteShark", "HammerheadShark", "Megalodon", "MurkPod", "BoneFish", "BoneSquid", "LuminousLooker", "Squid", "Reptile", "ReptileWanderer", "MirLizard", "MirRake", "Belzor"
         };
         /// <summary>
@@ -67,7 +67,7 @@ namespace BraraRex
         /// SeaThreatPrefabs, or its Select would run on a null set and the type would fail to
         /// initialize.
         /// </summary>
-        private static readonly System.Collections.Generic.HashSet<string> SeaThreatNames = new System.Collections.Generic.HashSet<string>(
+        private static readonly HashSet<string> SeaThreatNames = new HashSet<string>(
             SeaThreatPrefabs.Select(DisplayCreatureName), StringComparer.OrdinalIgnoreCase);
         /// <summary>
         /// Catch-celebration state. catchBaselineReady stays false until one inventory snapshot is
@@ -199,7 +199,7 @@ namespace BraraRex
         /// </summary>
         private string lastScoutKey;
         private readonly Dictionary<string, int> boatLastCounts = new Dictionary<string, int>();
-        private HarmonyLib.Harmony audioHarmony;
+        private Harmony audioHarmony;
         private ConfigEntry<bool> audioEnabled;
         private ConfigEntry<bool> audioDiagnostics;
         private AudioClip catchClip;
@@ -289,14 +289,14 @@ namespace BraraRex
         /// Species keys ScanRtDWildlife accepts. A creature not listed here is ignored even if its
         /// prefab name ends in _RtD.
         /// </summary>
-        private static readonly System.Collections.Generic.HashSet<string> RtDWildlife = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase) {
+        private static readonly HashSet<string> RtDWildlife = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
             "Cod", "Crab", "Dolphin", "GreatWhiteShark", "HammerheadShark", "HumpbackWhale", "Manta", "Marlin", "Orca", "SpermWhale", "Squid", "Tuna", "Turtle", "Shark", "Megalodon", "MurkPod", "BoneFish", "BoneSquid", "LuminousLooker", "CatFish", "CatFishWanderer", "Reptile", "ReptileWanderer", "MirLizard", "MirRake", "Belzor"
         };
         /// <summary>
         /// Exact prefab names (clone suffix removed, any letter case) mapped to display names.
         /// OnGUI colours a sighting row by matching these display names against seaAnimalsThreats.
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<string, string> SeaAnimalsPrefabs = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
+        private static readonly Dictionary<string, string> SeaAnimalsPrefabs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
             {"SA_Orca", "Orca"}, {"SA_Dolphin", "Dolphin"}, {"SA_Crocodile", "Crocodile"}, {"SA_WhiteShark", "White Shark"},
             {"SA_BlueShark", "Blue Shark"}, {"SA_HammerHeadShark", "Hammerhead Shark"}, {"SA_TigerShark", "Tiger Shark"},
             {"SA_WhaleShark", "Whale Shark"}, {"SA_RightWhale", "Right Whale"}, {"SA_HumboldtSquid", "Humboldt Squid"},
@@ -307,7 +307,7 @@ namespace BraraRex
         /// Subset of SeaAnimalsPrefabs keys that also add a threat entry when the creature is not
         /// tamed. The other prefabs appear only as peaceful sightings.
         /// </summary>
-        private static readonly System.Collections.Generic.HashSet<string> SeaAnimalsBoatThreatPrefabs = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase) {
+        private static readonly HashSet<string> SeaAnimalsBoatThreatPrefabs = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
             "SA_Crocodile", "SA_WhiteShark", "SA_BlueShark", "SA_HammerHeadShark", "SA_TigerShark", "SA_HumboldtSquid"
         };
         /// <summary>
@@ -409,7 +409,7 @@ namespace BraraRex
                 // MakeAudio then clamps every sample to ±1 as well.
                 return (float)Math.Max(-.9, Math.Min(.9, mix + drum));
             });
-            audioHarmony = new HarmonyLib.Harmony("obdaren.myfishingguide.audio");
+            audioHarmony = new Harmony("obdaren.myfishingguide.audio");
             Type floatType = AccessType("FishingFloat"); Type fishTypeLocal = AccessType("Fish");
             // Matched by name alone and the first overload taken, because the OnNibble prefix asks
             // only for __instance and needs none of the method's parameters.
