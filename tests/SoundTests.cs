@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine;
 using Xunit;
 
 public class SoundTests : GuideTest
