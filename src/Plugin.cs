@@ -449,7 +449,7 @@ namespace BraraRex
             // Boat mode needs the rod, a ship under the player and someone at that ship's helm. A
             // change in mode or ship forces an immediate rescan, so the radius and bearings switch
             // without waiting for the interval.
-            bool wasBoat = boatMode, targetBoat = rod && safetyShip != null && HelmOccupied(safetyShip);
+            bool targetBoat = rod && safetyShip != null && HelmOccupied(safetyShip);
             if (boatMode != targetBoat || safetyShip != boatTransform || rod != previousSafetyRod) nextScan = 0f;
             previousSafetyRod = rod;
             boatMode = targetBoat; boatTransform = safetyShip;
@@ -462,10 +462,10 @@ namespace BraraRex
             nearby.Clear(); wildlife.Clear(); seaAnimalsWildlife.Clear(); seaAnimalsThreats.Clear(); serpentNearby = false; bonemawNearby = false; selectedBait = null;
             // CheckNewCatches runs only on scan ticks, so a catch is noticed up to one interval
             // late.
-            Vector3 currentPos = pos; CheckNewCatches(); currentBiome = ReadBiome(); selectedBait = ReadSelectedBait(); ScanSerpentThreats(currentPos);
+            CheckNewCatches(); currentBiome = ReadBiome(); selectedBait = ReadSelectedBait(); ScanSerpentThreats(pos);
             if (!rtDOceanLoaded) rtDOceanLoaded = BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey("soloredis.rtdocean");
-            if (rtDOceanLoaded) ScanRtDWildlife(currentPos);
-            if (enableSeaAnimals.Value) { if (!seaAnimalsLoaded) seaAnimalsLoaded = IsSeaAnimalsInstalled(); if (seaAnimalsLoaded) ScanSeaAnimalsWildlife(currentPos); }
+            if (rtDOceanLoaded) ScanRtDWildlife(pos);
+            if (enableSeaAnimals.Value) { if (!seaAnimalsLoaded) seaAnimalsLoaded = IsSeaAnimalsInstalled(); if (seaAnimalsLoaded) ScanSeaAnimalsWildlife(pos); }
             // Without the Fish type the fish scan is skipped, but in boat mode the scout message
             // still updates from the wildlife lists.
             if (fishType == null) fishType = AccessType("Fish"); if (fishType == null) { if (!warned) Logger.LogWarning("Fish class not found; vanilla fish scan unavailable."); warned = true; if (boatMode) UpdateScoutMessage(); return; }
@@ -473,7 +473,7 @@ namespace BraraRex
             // ignoring case: the count goes up, the nearest individual supplies distance, icon and
             // bearing, and a known bait replaces "Unknown". Example: Perch at 12 m and 20 m become
             // one row "x2" at 12 m.
-            try { foreach (UnityEngine.Object o in FindObjectsOfType(fishType)) { Component c = o as Component; if (c == null || !c.gameObject.activeInHierarchy) continue; Vector3 delta = c.transform.position - currentPos; float dist = new Vector2(delta.x, delta.z).magnitude; if (dist > (boatMode ? Mathf.Clamp(boatRange.Value, 50f, 300f) : FishingRodRangeMeters)) continue; string name = Localize(Member(o, "m_name") as string); if (string.IsNullOrWhiteSpace(name)) name = c.gameObject.name.Replace("(Clone)", ""); string bait = BaitFor(o); if (bait == "Unknown" && !showUnknown.Value) continue; Entry existing = nearby.FirstOrDefault(f => string.Equals(f.name, name, StringComparison.OrdinalIgnoreCase)); if (existing != null) { existing.count++; if (dist < existing.distance) { existing.distance = dist; existing.icon = FindFishIcon(c, name); existing.direction = BoatBearing(boatTransform, c.transform.position); } if (existing.bait == "Unknown" && bait != "Unknown") existing.bait = bait; } else nearby.Add(new Entry { name = name, bait = bait, distance = dist, icon = FindFishIcon(c, name), count = 1, direction = BoatBearing(boatTransform, c.transform.position) }); }
+            try { foreach (UnityEngine.Object o in FindObjectsOfType(fishType)) { Component c = o as Component; if (c == null || !c.gameObject.activeInHierarchy) continue; Vector3 delta = c.transform.position - pos; float dist = new Vector2(delta.x, delta.z).magnitude; if (dist > (boatMode ? Mathf.Clamp(boatRange.Value, 50f, 300f) : FishingRodRangeMeters)) continue; string name = Localize(Member(o, "m_name") as string); if (string.IsNullOrWhiteSpace(name)) name = c.gameObject.name.Replace("(Clone)", ""); string bait = BaitFor(o); if (bait == "Unknown" && !showUnknown.Value) continue; Entry existing = nearby.FirstOrDefault(f => string.Equals(f.name, name, StringComparison.OrdinalIgnoreCase)); if (existing != null) { existing.count++; if (dist < existing.distance) { existing.distance = dist; existing.icon = FindFishIcon(c, name); existing.direction = BoatBearing(boatTransform, c.transform.position); } if (existing.bait == "Unknown" && bait != "Unknown") existing.bait = bait; } else nearby.Add(new Entry { name = name, bait = bait, distance = dist, icon = FindFishIcon(c, name), count = 1, direction = BoatBearing(boatTransform, c.transform.position) }); }
             // Sorted nearest first; OnGUI shows rows in this order up to MaxFishRows, and
             // PrimaryTarget reorders its own copy. One failing object ends the whole pass, leaving
             // whatever was merged so far.
@@ -757,7 +757,7 @@ namespace BraraRex
         /// </summary>
         private void OnGUI()
         {
-            Vector3 pos; if (!RodEquipped(out pos)) return;
+            if (!RodEquipped(out _)) return;
             DrawCatchCelebration();
             // Edit mode skips the open-window check so the panel stays draggable while menus are
             // open. The celebration above makes its own check.
