@@ -753,7 +753,7 @@ namespace BraraRex
         /// <summary>
         /// Runs several times per frame. Each call rebuilds styles if needed, picks one advice
         /// line, and handles drag events on any event type, but draws only on Repaint. Drawing
-        /// moves a running y value (baitTop) down the panel, section by section.
+        /// moves a running y value down the panel, section by section.
         /// </summary>
         private void OnGUI()
         {
@@ -763,11 +763,11 @@ namespace BraraRex
             // open. The celebration above makes its own check.
             if (!editMode) { if (IsWindowOpen("InventoryGui") || IsWindowOpen("Menu") || IsWindowOpen("StoreGui") || IsWindowOpen("TextInput")) return; }
             float s = Mathf.Clamp(scale.Value, .6f, 2f);
-            int ts = Mathf.Clamp(titleFont.Value, 12, 40); int es = Mathf.Clamp(fishFont.Value, 12, 36);
+            int titleSize = Mathf.Clamp(titleFont.Value, 12, 40); int rowSize = Mathf.Clamp(fishFont.Value, 12, 36);
             // Styles are rebuilt only when the clamped font sizes change. Every size derives from
-            // the fish font es, each clamped to its own range, so one setting keeps all rows in
+            // the fish font rowSize, each clamped to its own range, so one setting keeps all rows in
             // proportion.
-            if (headerStyle == null || headerStyle.fontSize != ts || rowStyle.fontSize != es) { headerStyle = new GUIStyle(GUI.skin.label) { fontSize = ts, fontStyle = FontStyle.Bold, normal = { textColor = Color.white } }; rowStyle = new GUIStyle(GUI.skin.label) { fontSize = es, wordWrap = true, normal = { textColor = Color.white } }; baitStyle = new GUIStyle(GUI.skin.label) { fontSize = es, fontStyle = FontStyle.Bold, wordWrap = true }; iconStyle = new GUIStyle(GUI.skin.label) { fontSize = es + 3, fontStyle = FontStyle.Bold }; spiritStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(es + 3, 15, 40), fontStyle = FontStyle.BoldAndItalic, wordWrap = true, normal = { textColor = new Color(1f, 0.92f, .24f) } }; rangeStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(es - 1, 12, 34), fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = new Color(.5f, 1f, .6f) } }; actionStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(es - 2, 13, 32), fontStyle = FontStyle.Bold, wordWrap = true, alignment = TextAnchor.MiddleLeft }; threatTitleStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(es + 4, 17, 40), fontStyle = FontStyle.Bold, wordWrap = true, normal = { textColor = new Color(1f, .88f, .72f) } }; threatDetailStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(es, 13, 36), fontStyle = FontStyle.Bold, wordWrap = true, normal = { textColor = Color.white } }; wildlifeCautionStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(es - 2, 12, 30), fontStyle = FontStyle.Normal, wordWrap = true, normal = { textColor = new Color(1f, .83f, .55f) } }; }
+            if (headerStyle == null || headerStyle.fontSize != titleSize || rowStyle.fontSize != rowSize) { headerStyle = new GUIStyle(GUI.skin.label) { fontSize = titleSize, fontStyle = FontStyle.Bold, normal = { textColor = Color.white } }; rowStyle = new GUIStyle(GUI.skin.label) { fontSize = rowSize, wordWrap = true, normal = { textColor = Color.white } }; baitStyle = new GUIStyle(GUI.skin.label) { fontSize = rowSize, fontStyle = FontStyle.Bold, wordWrap = true }; iconStyle = new GUIStyle(GUI.skin.label) { fontSize = rowSize + 3, fontStyle = FontStyle.Bold }; spiritStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(rowSize + 3, 15, 40), fontStyle = FontStyle.BoldAndItalic, wordWrap = true, normal = { textColor = new Color(1f, 0.92f, .24f) } }; rangeStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(rowSize - 1, 12, 34), fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = new Color(.5f, 1f, .6f) } }; actionStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(rowSize - 2, 13, 32), fontStyle = FontStyle.Bold, wordWrap = true, alignment = TextAnchor.MiddleLeft }; threatTitleStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(rowSize + 4, 17, 40), fontStyle = FontStyle.Bold, wordWrap = true, normal = { textColor = new Color(1f, .88f, .72f) } }; threatDetailStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(rowSize, 13, 36), fontStyle = FontStyle.Bold, wordWrap = true, normal = { textColor = Color.white } }; wildlifeCautionStyle = new GUIStyle(GUI.skin.label) { fontSize = Mathf.Clamp(rowSize - 2, 12, 30), fontStyle = FontStyle.Normal, wordWrap = true, normal = { textColor = new Color(1f, .83f, .55f) } }; }
             bool celebrating = Time.time < catchTextUntil && !string.IsNullOrEmpty(catchText);
             Entry seaTarget = ClosestSeaThreat();
             bool seaDanger = serpentNearby || bonemawNearby || seaTarget != null;
@@ -806,7 +806,7 @@ namespace BraraRex
                 // Example: savedX 800 at scale 2 gives left 400, drawn at 800 screen pixels.
                 // Without a saved position, a 1920 px screen puts left at 1920 - 1297 = 623 px.
                 float left = Mathf.Max(8f, ((savedX.Value >= 0 ? savedX.Value : (Screen.width - mapRightInset.Value))) / s); float top = Mathf.Max(8f, (savedY.Value >= 0 ? savedY.Value : topOffset.Value) / s);
-                float width = Mathf.Clamp(panelWidth.Value, 280f, 850f); float titleHeight = ts + 12f;
+                float width = Mathf.Clamp(panelWidth.Value, 280f, 850f); float titleHeight = titleSize + 12f;
                 // The title row is the drag handle in edit mode.
                 Rect box = new Rect(left, top, width, titleHeight + 8f);
                 if (editMode) {
@@ -847,19 +847,19 @@ namespace BraraRex
                     GUI.Label(new Rect(left, top + titleHeight + adviceRowHeight, width, quoteHeight + 6f), spiritLine, spiritStyle);
                     // Running y for every section below; each block adds its own height plus a
                     // gap.
-                    float baitTop = top + titleHeight + adviceRowHeight + quoteHeight + 14f;
+                    float y = top + titleHeight + adviceRowHeight + quoteHeight + 14f;
                     if (showSeaThreatWarnings.Value && seaDanger) {
                         Color oldDanger = GUI.color; LogThreatHud("fishing guide");
                         if (seaTarget != null) {
                             // The title names the worst kind present: Bonemaw beats serpent, and
                             // serpent beats other predators. The box grows to fit the wrapped
                             // detail lines, with at least 72 units.
-                            string serpentTitle = bonemawNearby ? "DANGER - BONEMAW NEARBY" : (serpentNearby ? "DANGER - SEA SERPENT NEARBY" : "DANGER - MARINE PREDATORS"); float contentWidth = width - 24f; float titleHeight2 = Mathf.Ceil(threatTitleStyle.CalcHeight(new GUIContent(serpentTitle), contentWidth)) + 7f;
+                            string threatTitle = bonemawNearby ? "DANGER - BONEMAW NEARBY" : (serpentNearby ? "DANGER - SEA SERPENT NEARBY" : "DANGER - MARINE PREDATORS"); float contentWidth = width - 24f; float threatTitleHeight = Mathf.Ceil(threatTitleStyle.CalcHeight(new GUIContent(threatTitle), contentWidth)) + 7f;
                             float detailHeight = Mathf.Ceil(threatDetailStyle.CalcHeight(new GUIContent(seaWarning), contentWidth)) + 10f;
-                            float warningHeight = Mathf.Max(72f, titleHeight2 + detailHeight + 18f);
-                            GUI.color = new Color(.35f,.075f,.085f,.97f); GUI.DrawTexture(new Rect(left, baitTop, width, warningHeight), Texture2D.whiteTexture); GUI.color = oldDanger;
-                            GUI.Label(new Rect(left + 12f, baitTop + 7f, contentWidth, titleHeight2), serpentTitle, threatTitleStyle);
-                            GUI.Label(new Rect(left + 12f, baitTop + titleHeight2 + 8f, contentWidth, detailHeight), seaWarning, threatDetailStyle); baitTop += warningHeight + 12f;
+                            float warningHeight = Mathf.Max(72f, threatTitleHeight + detailHeight + 18f);
+                            GUI.color = new Color(.35f,.075f,.085f,.97f); GUI.DrawTexture(new Rect(left, y, width, warningHeight), Texture2D.whiteTexture); GUI.color = oldDanger;
+                            GUI.Label(new Rect(left + 12f, y + 7f, contentWidth, threatTitleHeight), threatTitle, threatTitleStyle);
+                            GUI.Label(new Rect(left + 12f, y + threatTitleHeight + 8f, contentWidth, detailHeight), seaWarning, threatDetailStyle); y += warningHeight + 12f;
                         }
                     }
                     // Bait recommendation only while there is no danger, no catch celebration and no boat scouting.
@@ -872,43 +872,43 @@ namespace BraraRex
                         string alt = string.IsNullOrEmpty(alternatives)?null:"Other nearby fish may prefer: "+alternatives;
                         // A fresh smaller style is built on each repaint, copied from actionStyle
                         // so it follows the current font settings.
-                        GUIStyle altStyle=new GUIStyle(actionStyle){fontSize=Mathf.Clamp(es-5,11,28), fontStyle=FontStyle.Normal, wordWrap=true, alignment=TextAnchor.UpperLeft}; altStyle.normal.textColor=new Color(.5f,1f,.55f);
+                        GUIStyle altStyle=new GUIStyle(actionStyle){fontSize=Mathf.Clamp(rowSize-5,11,28), fontStyle=FontStyle.Normal, wordWrap=true, alignment=TextAnchor.UpperLeft}; altStyle.normal.textColor=new Color(.5f,1f,.55f);
                         float actionHeight=Mathf.Max(30f,Mathf.Ceil(actionStyle.CalcHeight(new GUIContent(rec),width-22f))+10f);
                         float altHeight=alt==null?0f:Mathf.Max(20f,Mathf.Ceil(altStyle.CalcHeight(new GUIContent(alt),width-22f))+8f);
-                        GUI.Box(new Rect(left,baitTop,width,actionHeight+altHeight),""); actionStyle.normal.textColor=recColor;
-                        GUI.Label(new Rect(left+11,baitTop+3,width-22,actionHeight-5),rec,actionStyle);
-                        if(alt!=null) GUI.Label(new Rect(left+11,baitTop+actionHeight,width-22,altHeight),alt,altStyle);
-                        baitTop+=actionHeight+altHeight+9f;
+                        GUI.Box(new Rect(left,y,width,actionHeight+altHeight),""); actionStyle.normal.textColor=recColor;
+                        GUI.Label(new Rect(left+11,y+3,width-22,actionHeight-5),rec,actionStyle);
+                        if(alt!=null) GUI.Label(new Rect(left+11,y+actionHeight,width-22,altHeight),alt,altStyle);
+                        y+=actionHeight+altHeight+9f;
                         // Distance and count come from the target chosen by PrimaryTarget, which
                         // can differ from the first row of the list below.
                         string nearestLine="Nearest: "+target.name+" ("+target.distance.ToString("0")+" m, x"+target.count+")";
                         float nearestHeight=Mathf.Ceil(rowStyle.CalcHeight(new GUIContent(nearestLine),width-8f))+7f;
-                        GUI.Label(new Rect(left+3,baitTop,width-8,nearestHeight),nearestLine,rowStyle); baitTop+=nearestHeight+8f;
+                        GUI.Label(new Rect(left+3,y,width-8,nearestHeight),nearestLine,rowStyle); y+=nearestHeight+8f;
                     }
                     baitStyle.normal.textColor = Color.white; iconStyle.normal.textColor = Color.white;
                     // The section label shows the live radius and interval: boat range and boat
                     // scan seconds in scout mode, or the fixed 25 m on shore. Its height is at
                     // least the fish font size plus 12.
-                    string bait = boatMode ? "Fish scouting (" + Mathf.Clamp(boatRange.Value,50f,300f).ToString("0") + " m; " + Mathf.Clamp(boatRefresh.Value,1f,15f).ToString("0") + "s scan)" : "Nearby fish (" + FishingRodRangeMeters.ToString("0") + " m)"; float requiredWidth = Mathf.Ceil(baitStyle.CalcHeight(new GUIContent(bait), width)); requiredWidth = Mathf.Max(requiredWidth, es + 12f); GUI.Label(new Rect(left,baitTop,width,requiredWidth),bait,baitStyle);
-                    baitTop += requiredWidth + 12f;
+                    string heading = boatMode ? "Fish scouting (" + Mathf.Clamp(boatRange.Value,50f,300f).ToString("0") + " m; " + Mathf.Clamp(boatRefresh.Value,1f,15f).ToString("0") + "s scan)" : "Nearby fish (" + FishingRodRangeMeters.ToString("0") + " m)"; float headingHeight = Mathf.Ceil(baitStyle.CalcHeight(new GUIContent(heading), width)); headingHeight = Mathf.Max(headingHeight, rowSize + 12f); GUI.Label(new Rect(left,y,width,headingHeight),heading,baitStyle);
+                    y += headingHeight + 12f;
                     int count = 0;
                     // Each fish takes two measured rows, name with count, bearing and distance,
                     // then bait, with a 40-unit minimum. A fish with no icon gets a diamond glyph
                     // in its place.
-                    foreach (Entry e in nearby) { if (count>=Mathf.Max(1,maxRows.Value)) break; string eb=string.IsNullOrWhiteSpace(e.bait)?"Unknown bait":e.bait; float lineW=Mathf.Max(80f,width-48); float row1=Mathf.Max(es+10f,Mathf.Ceil(rowStyle.CalcHeight(new GUIContent(e.name+"  × "+e.count+" - "+e.direction+" ("+e.distance.ToString("0")+"m)"),lineW))+8f); float row2=Mathf.Max(es+10f,Mathf.Ceil(baitStyle.CalcHeight(new GUIContent("Bait: "+eb),lineW))+8f); float rowHeight=Mathf.Max(40f,row1+row2+12f); if(e.icon!=null){ DrawSprite(new Rect(left+2f,baitTop+3,28f,28f),e.icon);} else GUI.Label(new Rect(left+2,baitTop,28,30),"◆",iconStyle); rowStyle.normal.textColor=new Color(.55f,1,.55f); GUI.Label(new Rect(left+38f,baitTop,lineW,row1),e.name+"  × "+e.count+" - "+e.direction+" ("+e.distance.ToString("0")+"m)",rowStyle); rowStyle.normal.textColor=Color.white; GUI.Label(new Rect(left+38f,baitTop+row1+4,lineW,row2),"Bait: "+eb,baitStyle);
-                        baitTop+=rowHeight+5;
+                    foreach (Entry e in nearby) { if (count>=Mathf.Max(1,maxRows.Value)) break; string eb=string.IsNullOrWhiteSpace(e.bait)?"Unknown bait":e.bait; float lineW=Mathf.Max(80f,width-48); float row1=Mathf.Max(rowSize+10f,Mathf.Ceil(rowStyle.CalcHeight(new GUIContent(e.name+"  × "+e.count+" - "+e.direction+" ("+e.distance.ToString("0")+"m)"),lineW))+8f); float row2=Mathf.Max(rowSize+10f,Mathf.Ceil(baitStyle.CalcHeight(new GUIContent("Bait: "+eb),lineW))+8f); float rowHeight=Mathf.Max(40f,row1+row2+12f); if(e.icon!=null){ DrawSprite(new Rect(left+2f,y+3,28f,28f),e.icon);} else GUI.Label(new Rect(left+2,y,28,30),"◆",iconStyle); rowStyle.normal.textColor=new Color(.55f,1,.55f); GUI.Label(new Rect(left+38f,y,lineW,row1),e.name+"  × "+e.count+" - "+e.direction+" ("+e.distance.ToString("0")+"m)",rowStyle); rowStyle.normal.textColor=Color.white; GUI.Label(new Rect(left+38f,y+row1+4,lineW,row2),"Bait: "+eb,baitStyle);
+                        y+=rowHeight+5;
                         // The rod-range badge appears only in boat mode, because on shore every
                         // listed fish is already within 25 m.
-                        if (boatMode && e.distance <= FishingRodRangeMeters) { string inRange="WITHIN FISHING ROD RANGE"; float rangeHeight=Mathf.Max(28f,Mathf.Ceil(rangeStyle.CalcHeight(new GUIContent(inRange),lineW))+8f); GUI.Box(new Rect(left+36f,baitTop,width-40f,rangeHeight),""); GUI.Label(new Rect(left+46f,baitTop+2f,width-56f,rangeHeight-3f),inRange,rangeStyle); baitTop+=rangeHeight+5f; }
-                        baitTop += 5; count++;
+                        if (boatMode && e.distance <= FishingRodRangeMeters) { string inRange="WITHIN FISHING ROD RANGE"; float rangeHeight=Mathf.Max(28f,Mathf.Ceil(rangeStyle.CalcHeight(new GUIContent(inRange),lineW))+8f); GUI.Box(new Rect(left+36f,y,width-40f,rangeHeight),""); GUI.Label(new Rect(left+46f,y+2f,width-56f,rangeHeight-3f),inRange,rangeStyle); y+=rangeHeight+5f; }
+                        y += 5; count++;
                     }
                     // Shown when no row was drawn, which also covers a missing Fish type.
-                    if (count==0) { float none=Mathf.Max(es+12f,Mathf.Ceil(rowStyle.CalcHeight(new GUIContent("No rod-catchable fish detected"),width-5))+8f); GUI.Label(new Rect(left+3,baitTop,width-5,none),"No rod-catchable fish detected",rowStyle); baitTop+=none+10; }
+                    if (count==0) { float none=Mathf.Max(rowSize+12f,Mathf.Ceil(rowStyle.CalcHeight(new GUIContent("No rod-catchable fish detected"),width-5))+8f); GUI.Label(new Rect(left+3,y,width-5,none),"No rod-catchable fish detected",rowStyle); y+=none+10; }
                     if (wildlife.Count>0) {
                         string header = "RtDOcean wildlife"; baitStyle.normal.textColor = new Color(1f, .78f, .42f);
                         float headerHeight = Mathf.Ceil(baitStyle.CalcHeight(new GUIContent(header), width)) + 12f;
-                        GUI.Label(new Rect(left, baitTop, width, headerHeight), header, baitStyle);
-                        baitTop += headerHeight + 6f; baitStyle.normal.textColor = Color.white; int shown=0;
+                        GUI.Label(new Rect(left, y, width, headerHeight), header, baitStyle);
+                        y += headerHeight + 6f; baitStyle.normal.textColor = Color.white; int shown=0;
                         foreach (Entry creature in wildlife) {
                             if (shown++>=Mathf.Max(1,maxRows.Value)) break;
                             string line = creature.name + "  × " + creature.count + "  - " + creature.distance.ToString("0") + " m" + (string.IsNullOrEmpty(creature.direction)?"":" "+creature.direction);
@@ -916,13 +916,13 @@ namespace BraraRex
                             // Rows whose display name is in SeaThreatNames turn red and other
                             // creatures light blue, matching the threats merged by
                             // ClosestSeaThreat.
-                            rowStyle.normal.textColor = SeaThreatNames.Contains(creature.name) ? new Color(1f, .52f, .42f) : new Color(.55f, .85f, 1f); GUI.Label(new Rect(left + 4f, baitTop, width - 12f, lineHeight), line, rowStyle); rowStyle.normal.textColor = Color.white; baitTop += lineHeight + 5f;
+                            rowStyle.normal.textColor = SeaThreatNames.Contains(creature.name) ? new Color(1f, .52f, .42f) : new Color(.55f, .85f, 1f); GUI.Label(new Rect(left + 4f, y, width - 12f, lineHeight), line, rowStyle); rowStyle.normal.textColor = Color.white; y += lineHeight + 5f;
                         }
                     }
                     if (seaAnimalsWildlife.Count>0) {
                         string header="SeaAnimals wildlife"; baitStyle.normal.textColor=new Color(.55f,.85f,1f);
                         float headerHeight=Mathf.Ceil(baitStyle.CalcHeight(new GUIContent(header),width))+12f;
-                        GUI.Label(new Rect(left,baitTop,width,headerHeight),header,baitStyle); baitTop+=headerHeight+6f; baitStyle.normal.textColor=Color.white; int shown=0;
+                        GUI.Label(new Rect(left,y,width,headerHeight),header,baitStyle); y+=headerHeight+6f; baitStyle.normal.textColor=Color.white; int shown=0;
                         foreach (Entry animal in seaAnimalsWildlife) {
                             if (shown++>=Mathf.Max(1,maxRows.Value)) break;
                             string line=animal.name+"  × "+animal.count+"  - "+animal.distance.ToString("0")+" m"+(string.IsNullOrEmpty(animal.direction)?"":" "+animal.direction);
@@ -931,11 +931,11 @@ namespace BraraRex
                             // a tamed creature shows red if an untamed one of the same species is
                             // in range.
                             rowStyle.normal.textColor=seaAnimalsThreats.Any(t => string.Equals(t.name, animal.name, StringComparison.OrdinalIgnoreCase)) ? new Color(1f,.52f,.42f) : new Color(.55f,.85f,1f);
-                            GUI.Label(new Rect(left+4f,baitTop,width-12f,lineHeight),line,rowStyle); rowStyle.normal.textColor=Color.white; baitTop+=lineHeight+5f;
+                            GUI.Label(new Rect(left+4f,y,width-12f,lineHeight),line,rowStyle); rowStyle.normal.textColor=Color.white; y+=lineHeight+5f;
                         }
                     }
                     // The backdrop uses this height on the next repaint.
-                    lastGuidePanelHeight = Mathf.Max(160f, baitTop - top + 14f);
+                    lastGuidePanelHeight = Mathf.Max(160f, y - top + 14f);
                 }
             } finally { GUI.matrix = matrix; GUI.depth = oldDepth; }
         }
