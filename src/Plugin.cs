@@ -486,7 +486,7 @@ namespace BraraRex
         /// member found is, or sits on, an active GameObject. A missing type, a failure or no
         /// usable member counts as closed, so the guide keeps drawing.
         /// </summary>
-        private static bool IsWindowOpen(string className) { try { Type t=AccessType(className); if (t==null) return false; object o=t.GetField("instance",Flags|BindingFlags.Static)?.GetValue(null)??t.GetField("m_instance",Flags|BindingFlags.Static)?.GetValue(null); if (o==null) return false; MethodInfo visible=t.GetMethod("IsVisible",Flags,null,Type.EmptyTypes,null); if (visible!=null && visible.ReturnType==typeof(bool)) return (bool)visible.Invoke(o,null); object root=Member(o,"m_root","m_panel","m_inventoryRoot"); GameObject go=root as GameObject; if (go!=null) return go.activeInHierarchy; Component root2=root as Component; return root2!=null && root2.gameObject.activeInHierarchy; } catch { } return false; }
+        private static bool IsWindowOpen(string className) { try { Type t=AccessType(className); if (t==null) return false; object o=t.GetField("instance",Flags|BindingFlags.Static)?.GetValue(null)??t.GetField("m_instance",Flags|BindingFlags.Static)?.GetValue(null); if (o==null) return false; MethodInfo visible=t.GetMethod("IsVisible",Flags,null,Type.EmptyTypes,null); if (visible!=null && visible.ReturnType==typeof(bool)) return (bool)visible.Invoke(o,null); object root=Member(o,"m_root","m_panel","m_inventoryRoot"); GameObject go=root as GameObject; if (go!=null) return go.activeInHierarchy; Component rootComponent=root as Component; return rootComponent!=null && rootComponent.gameObject.activeInHierarchy; } catch { } return false; }
         /// <summary>
         /// Returns the biome value's ToString, such as "Ocean", or "Unknown" when the player or the
         /// method cannot be reached.
@@ -1106,7 +1106,7 @@ namespace BraraRex
         /// Starboard". At -30°, 352.5/45 ≈ 7.8 gives 7, "↖ Port Bow". Under 1 m away is
         /// "alongside".
         /// </summary>
-        private static string BoatBearing(Transform ship, Vector3 fishPosition) { Transform reference=ship; if (reference==null) { Component player=AccessType("Player")?.GetField("m_localPlayer",Flags|BindingFlags.Static)?.GetValue(null) as Component; if (player!=null) reference=player.transform; } if (reference==null) return "nearby"; Vector3 bearing=fishPosition-reference.position; bearing.y=0; if (bearing.sqrMagnitude < 1f) return "alongside"; Vector3 forward=reference.forward; forward.y=0; Vector3 right=reference.right; right.y=0; float angle=Mathf.Atan2(Vector3.Dot(right.normalized,bearing),Vector3.Dot(forward.normalized,bearing))*Mathf.Rad2Deg; int sector=Mathf.FloorToInt((angle+360+22.5f)/45f)%8; return new [] {"↑ Ahead","↗ Starboard Bow","→ Starboard","↘ Starboard Aft","↓ Astern","↙ Port Aft","← Port","↖ Port Bow"}[sector]; }
+        private static string BoatBearing(Transform ship, Vector3 fishPosition) { Transform reference=ship; if (reference==null) { Component player=AccessType("Player")?.GetField("m_localPlayer",Flags|BindingFlags.Static)?.GetValue(null) as Component; if (player!=null) reference=player.transform; } if (reference==null) return "nearby"; Vector3 offset=fishPosition-reference.position; offset.y=0; if (offset.sqrMagnitude < 1f) return "alongside"; Vector3 forward=reference.forward; forward.y=0; Vector3 right=reference.right; right.y=0; float angle=Mathf.Atan2(Vector3.Dot(right.normalized,offset),Vector3.Dot(forward.normalized,offset))*Mathf.Rad2Deg; int sector=Mathf.FloorToInt((angle+360+22.5f)/45f)%8; return new [] {"↑ Ahead","↗ Starboard Bow","→ Starboard","↘ Starboard Aft","↓ Astern","↙ Port Aft","← Port","↖ Port Bow"}[sector]; }
         private void UpdateScoutMessage() {
             // Fish and both wildlife lists count toward the minimum, so a pod of wildlife alone
             // can trigger an announcement.
@@ -1269,8 +1269,8 @@ namespace BraraRex
             if(fishingFloat==null) return false;
             object local=AccessType("Player")?.GetField("m_localPlayer",Flags|BindingFlags.Static)?.GetValue(null);
             if(local==null) return false;
-            object longPath=Member(local,"m_fishingFloat","m_fishingBobber","m_fishingFloatInstance");
-            if(longPath!=null) return longPath==fishingFloat;
+            object playerFloat=Member(local,"m_fishingFloat","m_fishingBobber","m_fishingFloatInstance");
+            if(playerFloat!=null) return playerFloat==fishingFloat;
             object owner=Member(fishingFloat,"m_owner","m_player","m_ownerPlayer","m_ownerCharacter");
             if(owner!=null) return owner==local;
             object floatId=Member(fishingFloat,"m_ownerID","m_ownerId"), playerId=Member(local,"m_playerID","m_playerId");
