@@ -366,7 +366,7 @@ namespace BraraRex
                 var player=AccessType("Player")?.GetField("m_localPlayer", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null) as Component;
                 var floatType=AccessType("FishingFloat");
                 if(player==null || floatType==null) { trackedHookedFish=null; return; }
-                object owner=null; float nearest=float.MaxValue;
+                object followedFloat=null; float nearest=float.MaxValue;
                 // For 12 s after a local bite, any float within rod range is eligible, not only
                 // ones proven local. Outside that window only LocalFloat matches count.
                 bool recentLocalNibble=Time.time-lastBiteAt < 12f;
@@ -380,13 +380,13 @@ namespace BraraRex
                     // During this bounded post-bite window, follow the nearest in-range local float.
                     if(LocalFloat(candidateObject) || recentLocalNibble)
                     {
-                        if(distance < nearest) { owner=candidateObject; nearest=distance; }
+                        if(distance < nearest) { followedFloat=candidateObject; nearest=distance; }
                     }
                 }
                 // No eligible float clears the tracked fish, so the next hook on any float plays
                 // the cue again.
-                if(owner==null) { trackedHookedFish=null; return; }
-                object fish=Member(owner,"m_fish","m_hookedFish");
+                if(followedFloat==null) { trackedHookedFish=null; return; }
+                object fish=Member(followedFloat,"m_fish","m_hookedFish");
                 // Plays only when the fish reference changes to a non-null object, and at most
                 // once every 0.7 s. A fish that stays hooked is reported once.
                 if(fish!=null && fish!=trackedHookedFish && Time.time-lastHookAt>0.7f)
@@ -785,9 +785,9 @@ namespace BraraRex
             try
             {
                 var playerType = AccessType("Player"); if (playerType == null) return false;
-                object players = playerType.GetField("s_players", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null) as IEnumerable;
+                var players = playerType.GetField("s_players", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null) as IEnumerable;
                 if (players == null) return false;
-                foreach (object player in (IEnumerable)players)
+                foreach (object player in players)
                 {
                     if (player == null) continue;
                     object attached = playerType.GetMethod("GetControlledShip", Flags, null, Type.EmptyTypes, null)?.Invoke(player, null);
@@ -1445,8 +1445,7 @@ namespace BraraRex
                 yy+=nearestHeight+8f;
             }
             baitStyle.normal.textColor = Color.white; iconStyle.normal.textColor = Color.white;
-            string nearbyHeading = !boatMode ? ("Nearby fish ("+FishingRodRangeMeters.ToString("0")+" m)") : ("Fish scouting (" + Mathf.Clamp(boatRange.Value,50f,300f).ToString("0") + " m; " + Mathf.Clamp(boatRefresh.Value,1f,15f).ToString("0") + "s scan)");
-            string heading=nearbyHeading;
+            string heading = !boatMode ? ("Nearby fish ("+FishingRodRangeMeters.ToString("0")+" m)") : ("Fish scouting (" + Mathf.Clamp(boatRange.Value,50f,300f).ToString("0") + " m; " + Mathf.Clamp(boatRefresh.Value,1f,15f).ToString("0") + "s scan)");
             float headingHeight=Mathf.Ceil(baitStyle.CalcHeight(new GUIContent(heading),width));
             headingHeight=Mathf.Max(headingHeight,rowSize+12f);
             GUI.Label(new Rect(x,yy,width,headingHeight),heading,baitStyle);
@@ -1487,10 +1486,10 @@ namespace BraraRex
                 baitStyle.normal.textColor=new Color(1f,0.78f,0.42f);
                 float headerHeightLocal=Mathf.Ceil(baitStyle.CalcHeight(new GUIContent(inform),width))+12f;
                 GUI.Label(new Rect(x,yy,width,headerHeightLocal),inform,baitStyle); yy+=headerHeightLocal+6;
-                baitStyle.normal.textColor=Color.white; int c2=0;
+                baitStyle.normal.textColor=Color.white; int shown=0;
                 // RtD wildlife rows whose name is in the threat list are tinted red. The tint is
                 // reset right after each label because rowStyle is shared.
-                foreach (var w in wildlife) { if(c2++>=Mathf.Max(1,maxRows.Value))break; string row=w.name+"  × "+w.count+"  - "+w.distance.ToString("0")+" m" + (boatMode ? " "+w.direction:""); float rowHeightLocal=Mathf.Ceil(rowStyle.CalcHeight(new GUIContent(row),width-12))+10f; rowStyle.normal.textColor=SeaThreatNames.Contains(w.name)?new Color(1f,0.52f,0.42f):Color.white; GUI.Label(new Rect(x+4,yy,width-12,rowHeightLocal),row,rowStyle); rowStyle.normal.textColor=Color.white; yy+=rowHeightLocal+5; }
+                foreach (var w in wildlife) { if(shown++>=Mathf.Max(1,maxRows.Value))break; string row=w.name+"  × "+w.count+"  - "+w.distance.ToString("0")+" m" + (boatMode ? " "+w.direction:""); float rowHeightLocal=Mathf.Ceil(rowStyle.CalcHeight(new GUIContent(row),width-12))+10f; rowStyle.normal.textColor=SeaThreatNames.Contains(w.name)?new Color(1f,0.52f,0.42f):Color.white; GUI.Label(new Rect(x+4,yy,width-12,rowHeightLocal),row,rowStyle); rowStyle.normal.textColor=Color.white; yy+=rowHeightLocal+5; }
             }
             if (seaAnimalsWildlife.Count > 0)
             {
